@@ -7,13 +7,19 @@ namespace Ralnenex.Payclock.Logging.Tests
 {
     public class LogTests
     {
+        // The path of the destination's log ("") or of one of its overflow files ("1" to "3").
+        private static string LogFile(string Prefix, LoggingDestination Destination)
+        {
+            return Log.GetLogDirectory() + Prefix + Destination + ".log";
+        }
+
         // Deletes the destination's log and its overflow files; returns the log's path.
         private static string ClearLogs(LoggingDestination Destination)
         {
             Directory.CreateDirectory(Log.GetLogDirectory());
             foreach (string Prefix in new[] { "", "1", "2", "3" })
-                File.Delete(Log.GetLogDirectory() + Prefix + Destination + ".log");
-            return Log.GetLogDirectory() + Destination + ".log";
+                File.Delete(LogFile(Prefix, Destination));
+            return LogFile("", Destination);
         }
 
         private static void AssertStampedLine(string Line, string Message)
@@ -82,9 +88,9 @@ namespace Ralnenex.Payclock.Logging.Tests
         {
             LoggingDestination Destination = LoggingDestination.PC600Update;
             string LogPath = ClearLogs(Destination);
-            string Overflow1 = Log.GetLogDirectory() + "1" + Destination + ".log";
-            string Overflow2 = Log.GetLogDirectory() + "2" + Destination + ".log";
-            string Overflow3 = Log.GetLogDirectory() + "3" + Destination + ".log";
+            string Overflow1 = LogFile("1", Destination);
+            string Overflow2 = LogFile("2", Destination);
+            string Overflow3 = LogFile("3", Destination);
 
             // Just under the limit: the next write appends.
             File.WriteAllText(LogPath, new string('a', 999999));
