@@ -61,9 +61,9 @@ namespace Ralnenex.Payclock.Logging
 
             while (Counter < MaxNumberOfAttempts)
             {
-                TimeSpan PriorStreamWritterAttemptLength = (DateTime.Now - PriorStreamWriterAttempt);
+                TimeSpan PriorStreamWriterAttemptLength = (DateTime.Now - PriorStreamWriterAttempt);
 
-                if (Counter == 0 || PriorStreamWritterAttemptLength >= AttemptInterval)
+                if (Counter == 0 || PriorStreamWriterAttemptLength >= AttemptInterval)
                 {
                     try
                     {
