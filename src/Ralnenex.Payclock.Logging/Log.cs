@@ -145,11 +145,11 @@ namespace Ralnenex.Payclock.Logging
             {
                 for (int i = MaxNumberOfOverflowFiles - 1; i >= 1; i--)
                 {
-                    string temp = LogPath + i + LogFileName;
+                    string OverflowFilePath = LogPath + i + LogFileName;
 
-                    if(File.Exists(temp))
+                    if(File.Exists(OverflowFilePath))
                     {
-                        File.Move(temp, LogPath + (i + 1) + LogFileName);
+                        File.Move(OverflowFilePath, LogPath + (i + 1) + LogFileName);
                     }
                 }
 
